@@ -1,0 +1,70 @@
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Tordevo.Device;
+using Xunit;
+
+namespace Tordevo.Device.Tests
+{
+    // Dvd keeps its socket and serial port in static fields, so each transport's checks run in one method, in order.
+    public class DvdTests
+    {
+        private static byte[] ReadFrame(Stream stream)
+        {
+            byte[] frame = new byte[6];
+            stream.ReadExactly(frame);
+            return frame;
+        }
+
+        [Fact]
+        public void TcpConnectSendCommandDisConnect()
+        {
+            Dvd dvd = Dvd.GetInstance();
+            TcpListener player = new TcpListener(IPAddress.Loopback, 0);
+            player.Start();
+            int port = ((IPEndPoint)player.LocalEndpoint).Port;
+            Assert.True(dvd.Connect("127.0.0.1", port));
+            using (TcpClient first = player.AcceptTcpClient())
+            {
+                Assert.True(dvd.SendCommand(0x12));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x12, 0x00, 0x13 }, ReadFrame(first.GetStream()));
+                Assert.True(dvd.DisConnect());
+                Assert.Equal(0, first.GetStream().Read(new byte[1], 0, 1));
+            }
+
+            Assert.True(dvd.SendCommand(0x20));
+            using (TcpClient second = player.AcceptTcpClient())
+            {
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x20, 0x00, 0x21 }, ReadFrame(second.GetStream()));
+            }
+            player.Stop();
+            Assert.False(dvd.Connect("127.0.0.1", port));
+        }
+
+        [Fact]
+        public void SerialTComConnectSend232Command()
+        {
+            Dvd dvd = Dvd.GetInstance();
+            File.Delete("COM1");
+            Assert.False(dvd.TComConnect());
+
+            ProcessStartInfo start = new ProcessStartInfo("socat", "-u pty,raw,echo=0,link=COM1 -");
+            start.RedirectStandardOutput = true;
+            using (Process player = Process.Start(start))
+            {
+                while (!File.Exists("COM1"))
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.True(dvd.Send232Command(0x12));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x12, 0x00, 0x13 }, ReadFrame(player.StandardOutput.BaseStream));
+                Assert.True(dvd.TComConnect());
+                Assert.True(dvd.Send232Command(0x7F));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x7F, 0x00, 0x7E }, ReadFrame(player.StandardOutput.BaseStream));
+                player.Kill();
+            }
+        }
+    }
+}
