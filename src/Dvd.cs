@@ -90,9 +90,7 @@ namespace Tordevo.Device
             //校验码
             byte[] sendMsg = new byte[6] { lead1, lead2, flag, (byte)addr, content, checkCode };
 
-            // Throws NullReferenceException if Connect was never called, since socket starts as
-            // null.
-            if (socket.Connected)
+            if (socket != null && socket.Connected)
             {
                 socket.Send(sendMsg);
                 return true;

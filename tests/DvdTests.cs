@@ -22,6 +22,8 @@ namespace Tordevo.Device.Tests
         public void TcpConnectSendCommandDisConnect()
         {
             Dvd dvd = Dvd.GetInstance();
+            Assert.False(dvd.SendCommand(0x12));
+
             TcpListener player = new TcpListener(IPAddress.Loopback, 0);
             player.Start();
             int port = ((IPEndPoint)player.LocalEndpoint).Port;
