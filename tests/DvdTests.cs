@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Tordevo.Device;
 using Xunit;
 
@@ -11,11 +12,13 @@ namespace Tordevo.Device.Tests
     // Dvd keeps its socket and serial port in static fields, so each transport's checks run in one method, in order.
     public class DvdTests
     {
-        private static byte[] ReadFrame(Stream stream)
+        // Reads count bytes, or fewer at end of stream; fails instead of hanging when they don't come.
+        private static byte[] Read(Stream stream, int count)
         {
-            byte[] frame = new byte[6];
-            stream.ReadExactly(frame);
-            return frame;
+            byte[] bytes = new byte[count];
+            Task<int> read = stream.ReadAtLeastAsync(bytes, count, false).AsTask();
+            Assert.True(read.Wait(5000));
+            return bytes[..read.Result];
         }
 
         [Fact]
@@ -31,15 +34,15 @@ namespace Tordevo.Device.Tests
             using (TcpClient first = player.AcceptTcpClient())
             {
                 Assert.True(dvd.SendCommand(0x12));
-                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x12, 0x00, 0x13 }, ReadFrame(first.GetStream()));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x12, 0x00, 0x13 }, Read(first.GetStream(), 6));
                 Assert.True(dvd.DisConnect());
-                Assert.Equal(0, first.GetStream().Read(new byte[1], 0, 1));
+                Assert.Empty(Read(first.GetStream(), 1));
             }
 
             Assert.True(dvd.SendCommand(0x20));
             using (TcpClient second = player.AcceptTcpClient())
             {
-                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x20, 0x00, 0x21 }, ReadFrame(second.GetStream()));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x20, 0x00, 0x21 }, Read(second.GetStream(), 6));
             }
             player.Stop();
             Assert.False(dvd.Connect("127.0.0.1", port));
@@ -61,10 +64,10 @@ namespace Tordevo.Device.Tests
                     Thread.Sleep(50);
                 }
                 Assert.True(dvd.Send232Command(0x12));
-                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x12, 0x00, 0x13 }, ReadFrame(player.StandardOutput.BaseStream));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x12, 0x00, 0x13 }, Read(player.StandardOutput.BaseStream, 6));
                 Assert.True(dvd.TComConnect());
                 Assert.True(dvd.Send232Command(0x7F));
-                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x7F, 0x00, 0x7E }, ReadFrame(player.StandardOutput.BaseStream));
+                Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x7F, 0x00, 0x7E }, Read(player.StandardOutput.BaseStream, 6));
                 player.Kill();
             }
         }
