@@ -31,6 +31,7 @@ namespace Tordevo.Device.Tests
             player.Start();
             int port = ((IPEndPoint)player.LocalEndpoint).Port;
             Assert.True(dvd.Connect("127.0.0.1", port));
+            Assert.True(player.Pending());
             using (TcpClient first = player.AcceptTcpClient())
             {
                 Assert.True(dvd.SendCommand(0x12));
@@ -40,6 +41,7 @@ namespace Tordevo.Device.Tests
             }
 
             Assert.True(dvd.SendCommand(0x20));
+            Assert.True(player.Pending());
             using (TcpClient second = player.AcceptTcpClient())
             {
                 Assert.Equal(new byte[] { 0x50, 0xFA, 0x01, 0x20, 0x00, 0x21 }, Read(second.GetStream(), 6));
