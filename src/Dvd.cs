@@ -25,6 +25,7 @@ namespace Tordevo.Device
         {
             this.ipAddr = ipAddr;
             this.port = port;
+            socket?.Close();
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
@@ -36,6 +37,7 @@ namespace Tordevo.Device
             }
             catch
             {
+                socket.Close();
                 return false;
             }
         }
@@ -47,8 +49,8 @@ namespace Tordevo.Device
                 if (socket.Connected)
                 {
                     socket.Shutdown(SocketShutdown.Both);
-                    socket.Close();
                 }
+                socket.Close();
                 return true;
             }
             catch (Exception)
@@ -103,6 +105,7 @@ namespace Tordevo.Device
                 {
                     // A fresh socket is made because a closed socket cannot be reconnected;
                     // connect or send failures propagate as exceptions.
+                    socket.Close();
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     socket.Connect(ipAddr, port);
                     socket.Send(sendMsg);
