@@ -100,7 +100,7 @@ namespace Tordevo.Device
             else
             {
                 // Reconnects only when Connect was called earlier with an address; the port is the
-                // one last passed to Connect, or 8000 if Connect was never called.
+                // one last passed to Connect.
                 if (ipAddr != null)
                 {
                     // A fresh socket is made because a closed socket cannot be reconnected;
